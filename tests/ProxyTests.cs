@@ -65,6 +65,10 @@ namespace Tests
             File.SetLastWriteTime(_templateFile, File.GetLastWriteTime(_proxyDllFile).AddMinutes(1));
             RunHost("Draw", out output);
             Assert.Equal("Draw" + Tokens.Replace("13.3.854.0", "changed"), output);
+
+            File.Delete(_templateFile);
+            RunHost("Draw", out output);
+            Assert.Equal("Draw" + Tokens.Replace("13.3.854.0", "changed"), output);
         }
 
         [Fact]

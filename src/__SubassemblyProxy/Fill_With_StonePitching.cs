@@ -45,8 +45,6 @@ namespace Subassembly
                     if (dllLastModified < templateFileLastModified) // template is newer than the code-behind dll
                         generateNewDll = true;
                 }
-                else
-                    return;
             }
 
             if (generateNewDll)

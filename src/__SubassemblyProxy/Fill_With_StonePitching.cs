@@ -87,7 +87,7 @@ namespace Subassembly
                 // Invokes the codes defined in the pack in function Draw
                 _DrawMethod = type.GetMethod("Draw");
 
-                // Gets logical names of the points the subassemebly needs to draw itself
+                // Gets logical names of the points the subassembly needs to draw itself
                 _GetLogicalNamesMethod = type.GetMethod("GetLogicalNames");
 
                 // Gets input parameters of the subassembly
@@ -110,9 +110,9 @@ namespace Subassembly
             CompilerParameters parameters = new CompilerParameters(assembliesReferenced, outputDLLPath, true);
             parameters.GenerateExecutable = false;
 
-            using (Microsoft.CSharp.CSharpCodeProvider objCSharpCodePrivoder = new Microsoft.CSharp.CSharpCodeProvider())
+            using (Microsoft.CSharp.CSharpCodeProvider objCSharpCodeProvider = new Microsoft.CSharp.CSharpCodeProvider())
             {
-                CompilerResults results = objCSharpCodePrivoder.CompileAssemblyFromSource(parameters, new string[] { sourceCodes });
+                CompilerResults results = objCSharpCodeProvider.CompileAssemblyFromSource(parameters, new string[] { sourceCodes });
 
                 // Handle errors.
                 if (results.Errors.HasErrors)
